@@ -125,7 +125,7 @@ namespace Brimerel.Adapt.Util
                                 {
                                     // Skips a branch whose line already appears in a message, so
                                     // one bad line is not repeated once per alternative schema.
-                                    if (!result.Any(x => x.Contains("line " + childError.LineNumber)))
+                                    if (!result.Any(x => x.StartsWith("line " + childError.LineNumber + ",")))
                                     {
                                         string message = string.Format("line {0}, type: {1}, path: {2}, error: {3}",
                                                                                         childError.LineNumber,
@@ -144,9 +144,9 @@ namespace Brimerel.Adapt.Util
                         {
                             string schemaId = error.SchemaId.OriginalString.Replace("#", string.Empty);
 
-                            // The same line check applies here. It is a substring test on the text
-                            // already collected.
-                            if (!result.Any(x => x.Contains("line " + error.LineNumber)))
+                            // The same line check applies here. A message counts as the same line
+                            // only when it starts with exactly that line number.
+                            if (!result.Any(x => x.StartsWith("line " + error.LineNumber + ",")))
                             {
                                 string message = string.Format("line {0}, schemaId: {1}, path: {2}, error: {3}",
                                                                                 error.LineNumber,

@@ -87,6 +87,21 @@ namespace Brimerel.Adapt.Util.Tests
         }
 
         [Fact]
+        public void ErrorOnALineIsKeptWhenAnotherLineStartsWithItsNumber()
+        {
+            JSchema schema = LoadSchema("""
+                {"type": "object", "properties": {"b": {"type": "integer"}, "a": {"type": "object", "required": ["k"]}}}
+                """);
+            string filler = string.Concat(Enumerable.Range(3, 19).Select(i => "\"p" + i + "\": 0,\n"));
+            JObject document = JObject.Parse("{\n\"a\": {},\n" + filler + "\"b\": \"x\"\n}");
+
+            document.IsValidEx(schema, out IList<string> errors);
+
+            Assert.Contains(errors, e => e.StartsWith("line 22, "));
+            Assert.Contains(errors, e => e.StartsWith("line 2, "));
+        }
+
+        [Fact]
         public void GetValueExReadsAnIndexedPathAndAPlainName()
         {
             JObject document = JObject.Parse("""{"@items": ["a", "b"], "name": "n"}""");
