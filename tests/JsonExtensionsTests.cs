@@ -59,16 +59,18 @@ namespace Brimerel.Adapt.Util.Tests
         }
 
         [Fact]
-        public void AnyOfFailureOfAnItemIsLabelledWithItsType()
+        public void AnyOfFailureOfAnItemIsLabelledWithItsTypeOncePerLine()
         {
             JSchema schema = LoadSchema("""
                 {"properties": {"@items": {"items": {"anyOf": [{"required": ["pages"]}, {"required": ["minutes"]}]}}}}
                 """);
-            JObject document = JObject.Parse("{\"@items\": [\n{\"pages\": 1},\n{\"@type\": \"disc\"}\n]}");
+            JObject document = JObject.Parse("{\"@items\": [\n{\"pages\": 1},\n{\"@type\": \"disc\"},\n{\"size\": 2}\n]}");
 
             document.IsValidEx(schema, out IList<string> errors);
 
-            Assert.Contains(errors, e => e.StartsWith("line 3, type: disc, path: @items[1], error: "));
+            // Both alternatives fail on line 3, reported once; the item without "@type" is not labelled.
+            string labelled = Assert.Single(errors, e => e.Contains(", type: "));
+            Assert.StartsWith("line 3, type: disc, path: @items[1], error: ", labelled);
         }
 
         [Fact]
