@@ -23,10 +23,13 @@ namespace Brimerel.Adapt.Util.Tests
         {
             string path = Path.GetTempFileName();
             File.WriteAllText(path, json);
+            JSchema schema;
             using (JsonTextReader reader = new JsonTextReader(File.OpenText(path)))
             {
-                return JSchema.Load(reader);
+                schema = JSchema.Load(reader);
             }
+            File.Delete(path);
+            return schema;
         }
 
         [Fact]
