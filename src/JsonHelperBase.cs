@@ -120,15 +120,11 @@ namespace Brimerel.Adapt.Util
             // turned into validation messages.
             JObject jObject = JObject.Parse(jsonString);
 
-            IList<string> tempValidationErros = null;
-
-            if (jObject.IsValidEx(schema, out tempValidationErros))
+            // validationErros holds an empty list on success and formatted messages on failure.
+            if (jObject.IsValidEx(schema, out validationErros))
             {
                 result = true;
             }
-
-            // Holds an empty list on success and formatted messages on failure.
-            validationErros = tempValidationErros;
 
             return result;
         }
